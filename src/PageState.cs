@@ -1,0 +1,10 @@
+using RoR2;
+using UnityEngine;
+
+namespace ReincarnationDisplay
+{
+    /// <summary>
+    /// Three page states; None comes first, so it is the default value.
+    /// </summary>
+    internal enum PageState { None, Usable, Disabled }
+}

@@ -1,0 +1,56 @@
+using BepInEx;
+using BepInEx.Logging;
+using RoR2.UI;
+using UnityEngine;
+namespace ReincarnationDisplay
+{
+	[BepInPlugin("lanrizo.ReincarnationDisplay", "ReincarnationDisplay", "1.0.2")]
+	[BepInDependency("com.rune580.riskofoptions", BepInDependency.DependencyFlags.SoftDependency)]
+	public class ReincarnationDisplayPlugin : BaseUnityPlugin
+	{
+		public const string PluginGUID = "lanrizo.ReincarnationDisplay";
+
+		public const string PluginName = "ReincarnationDisplay";
+
+		public const string PluginVersion = "1.0.2";
+
+		internal static ManualLogSource Log;
+
+		internal static PluginConfig Settings;
+
+		private void Awake()
+		{
+			Log = base.Logger;
+			// Settings must exist before any controller runs, since controllers read this static
+			// every frame.
+			Settings = new PluginConfig(((BaseUnityPlugin)this).Config);
+			if (RiskOfOptionsCompat.Enabled)
+			{
+				RiskOfOptionsCompat.Register(Settings);
+			}
+			HUD.onHudTargetChangedGlobal += OnHudTargetChanged;
+		}
+
+		private void OnDestroy()
+		{
+			HUD.onHudTargetChangedGlobal -= OnHudTargetChanged;
+		}
+
+		private void Update()
+		{
+			if (Settings.DebugLogging.Value && Settings.DumpZonesKey.Value.IsDown())
+			{
+				ZoneDebugDump.DumpAll();
+			}
+		}
+
+		private static void OnHudTargetChanged(HUD hud)
+		{
+			// Guard keeps one controller per HUD even though the target changes many times.
+			if ((bool)(Object)hud && !((Component)hud).GetComponent<ReincarnationDisplayController>())
+			{
+				((Component)hud).gameObject.AddComponent<ReincarnationDisplayController>();
+			}
+		}
+	}
+}
