@@ -76,7 +76,7 @@ namespace ReincarnationDisplay
 			// retried every frame until it does.
 			if (!(Object)panel && (bool)(Object)hud.keyItemIcon)
 			{
-				panel = ZoneHudPanel.Create(hud.keyItemIcon);
+				panel = ZoneHudPanel.Create(hud, hud.keyItemIcon);
 			}
 			if ((bool)(Object)panel)
 			{

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using RoR2;
 using RoR2.EntityLogic;
-using RoR2.Navigation;
 using UnityEngine;
 using UnityEngine.Networking;
 
 namespace ReincarnationDisplay {
-    // The state of a body's page item.
-    public enum PageState { None, Disabled, Usable }
-
     // Page counts the team needs for the guarded zone kinds, before scaling.
     internal static class ZoneScanner {
         private const int ChampRushPageRequirement = 3;
@@ -144,7 +140,7 @@ namespace ReincarnationDisplay {
                 case VerticalTubeZone tube:
                     // A radius of 10000 or more is treated as covering the whole stage, as is an
                     // inverted zone.
-                    result.Shape = tube.radius >= EverywhereRadius ? ZoneShape.Everywhere : ZoneShape.Cylinder;
+                    result.Shape = tube.radius >= EverywhereRadius ? ZoneShape.Everywhere : ZoneShape.Tube;
                     result.Center = tube.transform.position;
                     result.Radius = tube.radius;
                     break;
