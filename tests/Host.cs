@@ -55,14 +55,14 @@ namespace ReincarnationDisplay.Tests
 			Box("Ledge", new Vector3(45f, 2.5f, 0f), new Vector3(30f, 5f, 400f));
 			Run = new GameObject("Run").AddComponent<Run>();
 			new GameObject("Stage").AddComponent<RoR2.Stage>();
-			Plains = new SceneDef { name = "golemplains", cachedName = "golemplains", nameToken = "MAP_PLAINS", stageOrder = 1 };
-			Beach = new SceneDef { name = "blackbeach", cachedName = "blackbeach", nameToken = "MAP_BEACH", stageOrder = 1 };
-			Lake = new SceneDef { name = "goolake", cachedName = "goolake", nameToken = "MAP_LAKE", stageOrder = 2 };
+			Plains = new SceneDef { name = "plains", cachedName = "plains", nameToken = "MAP_PLAINS", stageOrder = 1 };
+			Beach = new SceneDef { name = "beach", cachedName = "beach", nameToken = "MAP_BEACH", stageOrder = 1 };
+			Lake = new SceneDef { name = "lake", cachedName = "lake", nameToken = "MAP_LAKE", stageOrder = 2 };
 			SceneCatalog.allSceneDefs = new[] { Plains, Beach, Lake };
 			SceneCatalog.mostRecentSceneDef = Plains;
 			Run.nextStageScene = Lake;
-			Language.strings["MAP_PLAINS"] = "Titanic Plains";
-			Language.strings["MAP_LAKE"] = "Abandoned Aqueduct";
+			Language.strings["MAP_PLAINS"] = "Windy Plains";
+			Language.strings["MAP_LAKE"] = "Old Aqueduct";
 			Language.strings["ITEM_ROAMINGITEMDISABLE_NAME"] = "Roaming Disabler";
 
 			GameObject player = new GameObject("Player", typeof(HealthComponent), typeof(Inventory), typeof(CharacterBody));

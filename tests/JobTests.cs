@@ -137,7 +137,7 @@ namespace ReincarnationDisplay.Tests
 			host.Frames(0.1f);
 			Assert.Equal(1f, host.Alpha);
 			Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), host.Panel.localScale);
-			Assert.Equal("<color=#027AFF><b>REINCARNATION READY</b></color>\n<b>Destination: Abandoned Aqueduct</b>\n"
+			Assert.Equal("<color=#027AFF><b>REINCARNATION READY</b></color>\n<b>Destination: Old Aqueduct</b>\n"
 				+ "<size=85%><color=#A0A0A0>Stage count unchanged</color></size>", host.Label.text);
 
 			host.Body.inventory.GiveItem(DLC4Content.Items.RoamingItemDisable);
@@ -210,7 +210,7 @@ namespace ReincarnationDisplay.Tests
 
 			Input.Press(KeyCode.F8);
 			host.Frames();
-			Assert.Contains(host.Log, l => l.StartsWith("[Info:ReincarnationDisplay] === Sacrifice zone dump: scene=golemplains"));
+			Assert.Contains(host.Log, l => l.StartsWith("[Info:ReincarnationDisplay] === Sacrifice zone dump: scene=plains"));
 			Assert.Contains(host.Log, l => l.StartsWith("[Info:ReincarnationDisplay] Sacrifice zone 'Altar'"));
 		}
 	}
