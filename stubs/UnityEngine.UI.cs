@@ -17,7 +17,6 @@ namespace UnityEngine.UI
 
 	public class Image : Graphic
 	{
-		public Sprite sprite;
 	}
 
 	public sealed class LayoutElement : Behaviour
@@ -58,7 +57,7 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-	public enum TextAlignmentOptions { TopLeft, Top, Center, Left }
+	public enum TextAlignmentOptions { TopLeft }
 
 	public sealed class TMP_FontAsset : ScriptableObject
 	{

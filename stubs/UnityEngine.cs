@@ -136,8 +136,6 @@ namespace UnityEngine
 			return default;
 		}
 
-		public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
-
 		/// <summary>
 		/// Depth first, this object first.
 		/// </summary>
@@ -180,8 +178,6 @@ namespace UnityEngine
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 
 		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-
-		public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 
@@ -734,9 +730,7 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; private set; }
 
-		public Rect rect { get; private set; }
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
 	}
 
 	public class Material : Object
@@ -839,7 +833,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+	public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine.Networking
