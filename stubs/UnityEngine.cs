@@ -382,7 +382,15 @@ namespace UnityEngine
 
 		public override Vector3 localPosition
 		{
-			get => parent is RectTransform ? new Vector3(AnchorReference().x + anchoredPosition.x, AnchorReference().y + anchoredPosition.y, base.localPosition.z) : base.localPosition;
+			get
+			{
+				if (!(parent is RectTransform))
+				{
+					return base.localPosition;
+				}
+				Vector2 pivotPosition = AnchorReference() + anchoredPosition;
+				return new Vector3(pivotPosition.x, pivotPosition.y, base.localPosition.z);
+			}
 			set
 			{
 				base.localPosition = value;
