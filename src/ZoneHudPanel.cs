@@ -264,7 +264,7 @@ namespace ReincarnationDisplay {
             float selectorTop = float.NegativeInfinity;
             this.MeasureTop(this.iconRectTransform, holder, ref artTop, ref iconTextTop);
             if (holder) {
-                this.MeasureTop(holder, null, ref selectorTop, ref iconTextTop);
+                this.MeasureTop(holder, null, ref selectorTop, ref selectorTop);
             }
             float top = Mathf.Max(artTop, Mathf.Max(selectorTop, iconTextTop));
             // Ties go to the extra-display content. It only counts when something in the holder

@@ -57,7 +57,7 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-	public enum TextAlignmentOptions { TopLeft }
+	public enum TextAlignmentOptions { TopLeft, BottomLeft }
 
 	public sealed class TMP_FontAsset : ScriptableObject
 	{
@@ -88,9 +88,19 @@ namespace TMPro
 		public TMP_TextInfo textInfo => new TMP_TextInfo { characterCount = richText ? Regex.Replace(text ?? "", "<[^>]*>", "").Length : (text ?? "").Length };
 
 		/// <summary>
-		/// The rect in the text's own space: nothing is shaped.
+		/// The lines, fontSize high each, down from the rect's top, or up from its bottom when
+		/// bottom-aligned, so text taller than its rect overflows it: nothing is shaped.
 		/// </summary>
-		public Bounds textBounds => new Bounds(rectTransform.rect.center, rectTransform.rect.size);
+		public Bounds textBounds
+		{
+			get
+			{
+				Rect rect = rectTransform.rect;
+				float height = fontSize * (text ?? "").Split('\n').Length;
+				float top = alignment == TextAlignmentOptions.BottomLeft ? rect.yMin + height : rect.yMax;
+				return new Bounds(new Vector3(rect.center.x, top - height / 2f), new Vector3(rect.width, height));
+			}
+		}
 	}
 
 	public class TextMeshProUGUI : TMP_Text

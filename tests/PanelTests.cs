@@ -58,6 +58,14 @@ namespace ReincarnationDisplay.Tests
 			iconText.GetComponent<TextMeshProUGUI>().text = "<b>3</b>";
 			host.Frames();
 			Assert.Equal(32f, host.Panel.anchoredPosition.y, 3);
+			TextMeshProUGUI pages = new GameObject("Pages", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+			pages.transform.SetParent(host.Holder, false);
+			pages.rectTransform.sizeDelta = new Vector2(40f, 12f);
+			pages.fontSize = 15f;
+			pages.alignment = TextAlignmentOptions.BottomLeft;
+			pages.text = "1/3\n2/3";
+			host.Frames();
+			Assert.Equal(52f, host.Panel.anchoredPosition.y, 3);
 			iconText.gameObject.SetActive(false);
 			host.Holder.gameObject.SetActive(false);
 			host.Frames();
