@@ -1,11 +1,10 @@
 using BepInEx;
 using BepInEx.Logging;
 using RoR2.UI;
-using UnityEngine;
 namespace ReincarnationDisplay
 {
-	[BepInPlugin("lanrizo.ReincarnationDisplay", "ReincarnationDisplay", "1.0.2")]
-	[BepInDependency("com.rune580.riskofoptions", BepInDependency.DependencyFlags.SoftDependency)]
+	[BepInPlugin(PluginGUID, PluginName, PluginVersion)]
+	[BepInDependency(RiskOfOptionsCompat.GUID, BepInDependency.DependencyFlags.SoftDependency)]
 	public class ReincarnationDisplayPlugin : BaseUnityPlugin
 	{
 		public const string PluginGUID = "lanrizo.ReincarnationDisplay";
@@ -20,10 +19,10 @@ namespace ReincarnationDisplay
 
 		private void Awake()
 		{
-			Log = base.Logger;
+			Log = Logger;
 			// Settings must exist before any controller runs, since controllers read this static
 			// every frame.
-			Settings = new PluginConfig(((BaseUnityPlugin)this).Config);
+			Settings = new PluginConfig(Config);
 			if (RiskOfOptionsCompat.Enabled)
 			{
 				RiskOfOptionsCompat.Register(Settings);
@@ -47,9 +46,9 @@ namespace ReincarnationDisplay
 		private static void OnHudTargetChanged(HUD hud)
 		{
 			// Guard keeps one controller per HUD even though the target changes many times.
-			if ((bool)(Object)hud && !((Component)hud).GetComponent<ReincarnationDisplayController>())
+			if (hud && !hud.GetComponent<ReincarnationDisplayController>())
 			{
-				((Component)hud).gameObject.AddComponent<ReincarnationDisplayController>();
+				hud.gameObject.AddComponent<ReincarnationDisplayController>();
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Runtime.CompilerServices;
 using BepInEx.Bootstrap;
-using BepInEx.Configuration;
 using RiskOfOptions;
 using RiskOfOptions.OptionConfigs;
 using RiskOfOptions.Options;
@@ -18,7 +17,7 @@ namespace ReincarnationDisplay
 		/// Checked before calling Register so the options assembly is never touched when it is
 		/// absent.
 		/// </summary>
-		public static bool Enabled => Chainloader.PluginInfos.ContainsKey("com.rune580.riskofoptions");
+		public static bool Enabled => Chainloader.PluginInfos.ContainsKey(GUID);
 
 		/// <summary>
 		/// Kept out of line so the JIT resolves the options mod's types only when this method runs,
@@ -29,52 +28,44 @@ namespace ReincarnationDisplay
 		{
 			ModSettingsManager.SetModDescription("Shows the Reincarnation page's sacrifice zones, where a sacrifice will send you, and the stage-start window.");
 			Sprite modIcon = LoadIcon();
-			if ((bool)(Object)modIcon)
+			if (modIcon)
 			{
 				ModSettingsManager.SetModIcon(modIcon);
 			}
 			ModSettingsManager.AddOption(new CheckBoxOption(settings.ShowPanel));
 			ModSettingsManager.AddOption(new CheckBoxOption(settings.ShowZoneIndicator));
-			ConfigEntry<float> configEntry = settings.PanelOffsetY;
 			// Slider bounds only constrain the menu; values edited in the config file are not
 			// clamped here.
-			StepSliderConfig obj = new StepSliderConfig
+			ModSettingsManager.AddOption(new StepSliderOption(settings.PanelOffsetY, new StepSliderConfig
 			{
 				min = -50f,
 				max = 200f,
 				increment = 1f,
 				FormatString = "{0:0}px"
-			};
-			ModSettingsManager.AddOption(new StepSliderOption(configEntry, obj));
-			ConfigEntry<float> configEntry2 = settings.PanelScale;
-			StepSliderConfig obj2 = new StepSliderConfig
+			}));
+			ModSettingsManager.AddOption(new StepSliderOption(settings.PanelScale, new StepSliderConfig
 			{
 				min = 0.5f,
 				max = 2f,
 				increment = 0.05f,
 				FormatString = "{0:0.00}x"
-			};
-			ModSettingsManager.AddOption(new StepSliderOption(configEntry2, obj2));
+			}));
 			ModSettingsManager.AddOption(new CheckBoxOption(settings.ShowWorldRings));
-			ConfigEntry<float> configEntry3 = settings.RingMaxDistance;
-			StepSliderConfig obj3 = new StepSliderConfig
+			ModSettingsManager.AddOption(new StepSliderOption(settings.RingMaxDistance, new StepSliderConfig
 			{
 				min = 25f,
 				max = 1000f,
 				increment = 25f,
 				FormatString = "{0:0}m"
-			};
-			ModSettingsManager.AddOption(new StepSliderOption(configEntry3, obj3));
-			ConfigEntry<float> configEntry4 = settings.StageStartWindowSeconds;
+			}));
 			// Range 5 to 120 seconds in 1 s steps, matching the fallback window setting.
-			StepSliderConfig obj4 = new StepSliderConfig
+			ModSettingsManager.AddOption(new StepSliderOption(settings.StageStartWindowSeconds, new StepSliderConfig
 			{
 				min = 5f,
 				max = 120f,
 				increment = 1f,
 				FormatString = "{0:0}s"
-			};
-			ModSettingsManager.AddOption(new StepSliderOption(configEntry4, obj4));
+			}));
 			ModSettingsManager.AddOption(new CheckBoxOption(settings.HideStageStartZoneAfterWindow));
 			// DumpZonesKey gets no menu entry and can only be changed in the config file.
 			ModSettingsManager.AddOption(new CheckBoxOption(settings.DebugLogging));
@@ -87,7 +78,7 @@ namespace ReincarnationDisplay
 		/// </summary>
 		private static Sprite LoadIcon()
 		{
-			using Stream stream = typeof(RiskOfOptionsCompat).Assembly.GetManifestResourceStream("ReincarnationDisplay.icon.png");
+			using Stream stream = typeof(RiskOfOptionsCompat).Assembly.GetManifestResourceStream(IconResource);
 			if (stream == null)
 			{
 				return null;
@@ -101,7 +92,7 @@ namespace ReincarnationDisplay
 			{
 				return null;
 			}
-			return Sprite.Create(texture2D, new Rect(0f, 0f, (float)((Texture)texture2D).width, (float)((Texture)texture2D).height), new Vector2(0.5f, 0.5f));
+			return Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(0.5f, 0.5f));
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using BepInEx.Bootstrap;
 using RoR2.UI;
 using TMPro;
-using UnityEngine;
 namespace ReincarnationDisplay
 {
 	/// <summary>
@@ -11,11 +10,11 @@ namespace ReincarnationDisplay
 	{
 		public const string GUID = "bubbet.riskui";
 
-		public static bool Enabled => Chainloader.PluginInfos.ContainsKey("bubbet.riskui");
+		public static bool Enabled => Chainloader.PluginInfos.ContainsKey(GUID);
 
 		public static bool IsRiskUIHud(HUD hud)
 		{
-			return Enabled && (bool)(Object)hud;
+			return Enabled && hud;
 		}
 
 		/// <summary>
@@ -23,9 +22,9 @@ namespace ReincarnationDisplay
 		/// </summary>
 		public static void ApplyFont(HUD hud, TMP_Text label)
 		{
-			foreach (TextMeshProUGUI text in ((Component)hud).GetComponentsInChildren<TextMeshProUGUI>(true))
+			foreach (TextMeshProUGUI text in hud.GetComponentsInChildren<TextMeshProUGUI>(true))
 			{
-				if ((Object)text != (Object)label)
+				if (text != label)
 				{
 					label.font = text.font;
 					return;
