@@ -40,9 +40,9 @@ namespace ReincarnationDisplay
 
 		private void OnDestroy()
 		{
-			if ((bool)(Object)rings)
+			if (rings)
 			{
-				Object.Destroy(((Component)rings).gameObject);
+				Destroy(rings.gameObject);
 			}
 		}
 
@@ -55,15 +55,15 @@ namespace ReincarnationDisplay
 			PageState pageState = ZoneScanner.GetPageState(targetBody);
 			// Copy kept so debug overrides never reach the buff mismatch check, which must see the
 			// real page state.
-			PageState pageState2 = pageState;
+			PageState shownState = pageState;
 			// Debug override only applies with a body, since the ring update below reads its
 			// position.
-			if (pageState2 == PageState.None && settings.DebugAlwaysShow.Value && (bool)(Object)targetBody)
+			if (shownState == PageState.None && settings.DebugAlwaysShow.Value && targetBody)
 			{
-				pageState2 = PageState.Usable;
+				shownState = PageState.Usable;
 			}
-			bool showRings = pageState2 != PageState.None;
-			if (pageState2 != PageState.None)
+			bool showRings = shownState != PageState.None;
+			if (shownState != PageState.None)
 			{
 				preferred = ZoneScanner.Scan(targetBody, zones);
 			}
@@ -74,23 +74,23 @@ namespace ReincarnationDisplay
 			}
 			// The key item icon may not exist when the HUD first appears, so panel creation is
 			// retried every frame until it does.
-			if (!(Object)panel && (bool)(Object)hud.keyItemIcon)
+			if (!panel && hud.keyItemIcon)
 			{
 				panel = ZoneHudPanel.Create(hud, hud.keyItemIcon);
 			}
-			if ((bool)(Object)panel)
+			if (panel)
 			{
-				int value = CountIndicatorZones();
+				int indicatorZones = CountIndicatorZones();
 				if (settings.ShowPanel.Value && preferred >= 0)
 				{
 					// Only a disabled page gets a cause line; a usable one shows the destination
 					// alone.
-					string text = ((pageState2 != PageState.Disabled) ? null : ZoneScanner.DescribeDisabledCause(targetBody));
-					panel.Show(zones[preferred], text);
+					string disabledCause = shownState != PageState.Disabled ? null : ZoneScanner.DescribeDisabledCause(targetBody);
+					panel.Show(zones[preferred], disabledCause);
 				}
-				else if (settings.ShowZoneIndicator.Value && value > 0)
+				else if (settings.ShowZoneIndicator.Value && indicatorZones > 0)
 				{
-					panel.ShowIndicator(value, pageState2 == PageState.Disabled);
+					panel.ShowIndicator(indicatorZones, shownState == PageState.Disabled);
 				}
 				else
 				{
@@ -99,7 +99,7 @@ namespace ReincarnationDisplay
 			}
 			// Recreated if something destroyed the ring object, so the update below never hits a
 			// dead reference.
-			if (!(Object)rings)
+			if (!rings)
 			{
 				rings = ZoneWorldRings.Create();
 			}
@@ -119,15 +119,15 @@ namespace ReincarnationDisplay
 		/// </summary>
 		private int CountIndicatorZones()
 		{
-			int num = 0;
+			int count = 0;
 			foreach (ZoneInfo zone in zones)
 			{
 				if (!zone.IsStageStart)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
@@ -137,20 +137,20 @@ namespace ReincarnationDisplay
 		private CharacterBody GetTargetBody()
 		{
 			GameObject targetBodyObject = hud.targetBodyObject;
-			if ((Object)targetBodyObject != (Object)cachedBodyObject)
+			if (targetBodyObject != cachedBodyObject)
 			{
 				cachedBodyObject = targetBodyObject;
-				cachedBody = (((bool)(Object)targetBodyObject) ? targetBodyObject.GetComponent<CharacterBody>() : null);
+				cachedBody = targetBodyObject ? targetBodyObject.GetComponent<CharacterBody>() : null;
 			}
 			return cachedBody;
 		}
 
 		private void ReportBuffMismatch(CharacterBody body, bool usable, bool inZone)
 		{
-			bool flag = usable && ZoneScanner.HasReadyBuff(body);
+			bool hasBuff = usable && ZoneScanner.HasReadyBuff(body);
 			// Counters reset whenever the two agree or the page is not usable, so each new
 			// mismatch gets its own warning.
-			if (!usable || flag == inZone)
+			if (!usable || hasBuff == inZone)
 			{
 				buffMismatchTime = 0f;
 				reportedBuffMismatch = false;
@@ -158,10 +158,10 @@ namespace ReincarnationDisplay
 			}
 			buffMismatchTime += Time.deltaTime;
 			// Logs once per continuous mismatch, e.g. after 0.5 s at 60 fps, about 30 frames.
-			if (buffMismatchTime >= 0.5f && !reportedBuffMismatch)
+			if (buffMismatchTime >= BuffMismatchGrace && !reportedBuffMismatch)
 			{
 				reportedBuffMismatch = true;
-				ReincarnationDisplayPlugin.Log.LogWarning((object)$"In-zone mismatch: local check says {inZone}, server buff says {flag} at {body.corePosition}");
+				ReincarnationDisplayPlugin.Log.LogWarning($"In-zone mismatch: local check says {inZone}, server buff says {hasBuff} at {body.corePosition}");
 			}
 		}
 	}
