@@ -5,7 +5,6 @@ using System.Text;
 using RoR2;
 using RoR2.EntityLogic;
 using UnityEngine;
-using Object = UnityEngine.Object;
 namespace ReincarnationDisplay
 {
 	/// <summary>
@@ -23,11 +22,11 @@ namespace ReincarnationDisplay
 
 		public static void LogNewZones()
 		{
-			foreach (CursedBookSacrificeZone instance in CursedBookSacrificeZone.instanceList)
+			foreach (CursedBookSacrificeZone zone in CursedBookSacrificeZone.instanceList)
 			{
-				if ((bool)(Object)instance && loggedZoneIds.Add(((Object)instance).GetInstanceID()))
+				if (zone && loggedZoneIds.Add(zone.GetInstanceID()))
 				{
-					LogZone(instance, "New sacrifice zone");
+					LogZone(zone, "New sacrifice zone");
 				}
 			}
 		}
@@ -35,50 +34,50 @@ namespace ReincarnationDisplay
 		public static void DumpAll()
 		{
 			// -1 marks that no stage exists, keeping the column numeric.
-			float num = (((Object)(object)Stage.instance != (Object)null) ? Stage.instance.entryTime.timeSince : (-1f));
-			ReincarnationDisplayPlugin.Log.LogInfo((object)(string.Format("=== Sacrifice zone dump: scene={0} stageAge={1:0.00}s ", SceneCatalog.mostRecentSceneDef?.cachedName, num) + $"zones={CursedBookSacrificeZone.instanceList.Count} ==="));
-			foreach (CursedBookSacrificeZone instance in CursedBookSacrificeZone.instanceList)
+			float stageAge = Stage.instance != null ? Stage.instance.entryTime.timeSince : -1f;
+			ReincarnationDisplayPlugin.Log.LogInfo($"=== Sacrifice zone dump: scene={SceneCatalog.mostRecentSceneDef?.cachedName} stageAge={stageAge:0.00}s zones={CursedBookSacrificeZone.instanceList.Count} ===");
+			foreach (CursedBookSacrificeZone zone in CursedBookSacrificeZone.instanceList)
 			{
-				if ((bool)(Object)instance)
+				if (zone)
 				{
-					LogZone(instance, "Sacrifice zone");
+					LogZone(zone, "Sacrifice zone");
 				}
 			}
-			DLC4SacrificeZoneSpawner instance2 = DLC4SacrificeZoneSpawner.instance;
+			DLC4SacrificeZoneSpawner spawner = DLC4SacrificeZoneSpawner.instance;
 			// Logs the spawner's stage-start prefab, because that zone may not be spawned yet when
 			// the dump runs.
-			GameObject val = ((bool)(Object)instance2 && (bool)(Object)instance2.reincarnateCard) ? instance2.reincarnateCard.prefab : null;
-			if ((bool)(Object)val)
+			GameObject prefab = spawner && spawner.reincarnateCard ? spawner.reincarnateCard.prefab : null;
+			if (prefab)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
-				stringBuilder.AppendLine("Stage-start spawn card prefab '" + ((Object)val).name + "':");
-				AppendComponents(stringBuilder, val);
-				ReincarnationDisplayPlugin.Log.LogInfo((object)stringBuilder.ToString());
+				stringBuilder.AppendLine("Stage-start spawn card prefab '" + prefab.name + "':");
+				AppendComponents(stringBuilder, prefab);
+				ReincarnationDisplayPlugin.Log.LogInfo(stringBuilder.ToString());
 			}
 			else
 			{
-				ReincarnationDisplayPlugin.Log.LogInfo((object)"No DLC4SacrificeZoneSpawner in this scene.");
+				ReincarnationDisplayPlugin.Log.LogInfo("No DLC4SacrificeZoneSpawner in this scene.");
 			}
 		}
 
 		private static void LogZone(CursedBookSacrificeZone zone, string title)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendLine($"{title} '{GetPath(((Component)zone).transform)}' active={((Component)zone).gameObject.activeInHierarchy} position={((Component)zone).transform.position}");
+			stringBuilder.AppendLine($"{title} '{GetPath(zone.transform)}' active={zone.gameObject.activeInHierarchy} position={zone.transform.position}");
 			stringBuilder.AppendLine($"  behaviour={zone.behaviour} isDisabled={zone.isDisabled} " + $"runFlag={zone.runFlagCondition}:'{zone.runFlagName}'={zone.runFlagConditionResult} pageRequirement={zone.pageRequirement}");
-			stringBuilder.AppendLine($"  reroll={zone.useRerollSceneInstead} next={zone.useNextSceneInstead} explicit={zone.useExplicitSceneInstead} " + $"explicitScene={zone.explicitScene?.cachedName} sceneCollection={((Object)zone.sceneCollection)?.name} " + $"sceneTierCollection={((Object)zone.sceneTierCollection)?.name} doNotIncrementStageNumber={zone.doNotIncrementStageNumber}");
+			stringBuilder.AppendLine($"  reroll={zone.useRerollSceneInstead} next={zone.useNextSceneInstead} explicit={zone.useExplicitSceneInstead} " + $"explicitScene={zone.explicitScene?.cachedName} sceneCollection={zone.sceneCollection?.name} " + $"sceneTierCollection={zone.sceneTierCollection?.name} doNotIncrementStageNumber={zone.doNotIncrementStageNumber}");
 			stringBuilder.AppendLine("  shape=" + DescribeShape(zone.zone));
-			Timer component = ((Component)zone).GetComponent<Timer>();
-			if ((bool)(Object)component)
+			Timer timer = zone.GetComponent<Timer>();
+			if (timer)
 			{
-				float num = (((Object)(object)Stage.instance != (Object)null) ? Stage.instance.entryTime.timeSince : (-1f));
-				stringBuilder.AppendLine($"  timer running={component.timerRunning} stopwatch={component.stopwatch:0.00}/{component.duration} stageAge={num:0.00}s");
+				float stageAge = Stage.instance != null ? Stage.instance.entryTime.timeSince : -1f;
+				stringBuilder.AppendLine($"  timer running={timer.timerRunning} stopwatch={timer.stopwatch:0.00}/{timer.duration} stageAge={stageAge:0.00}s");
 			}
 			// Outcome and candidate lookups need a run, so they are skipped outside one.
-			if ((bool)(Object)Run.instance)
+			if (Run.instance)
 			{
-				string text = ZoneScanner.DescribeOutcome(zone, out var keepsStageCount);
-				stringBuilder.AppendLine($"  outcome='{text}' keepsStageCount={keepsStageCount}");
+				string outcome = ZoneScanner.DescribeOutcome(zone, out var keepsStageCount);
+				stringBuilder.AppendLine($"  outcome='{outcome}' keepsStageCount={keepsStageCount}");
 				// Candidates are listed only when the zone picks from a scene collection rather
 				// than a fixed, next or reroll scene.
 				if (!zone.useExplicitSceneInstead && !zone.useNextSceneInstead && !zone.useRerollSceneInstead)
@@ -94,8 +93,8 @@ namespace ReincarnationDisplay
 					stringBuilder.AppendLine();
 				}
 			}
-			AppendComponents(stringBuilder, ((Component)zone).gameObject);
-			ReincarnationDisplayPlugin.Log.LogInfo((object)stringBuilder.ToString());
+			AppendComponents(stringBuilder, zone.gameObject);
+			ReincarnationDisplayPlugin.Log.LogInfo(stringBuilder.ToString());
 		}
 
 		/// <summary>
@@ -104,41 +103,40 @@ namespace ReincarnationDisplay
 		/// </summary>
 		private static string DescribeShape(IZone zone)
 		{
-			VerticalTubeZone val = (VerticalTubeZone)(object)((zone is VerticalTubeZone) ? zone : null);
-			if (val != null)
+			VerticalTubeZone tube = zone as VerticalTubeZone;
+			if (tube != null)
 			{
-				return $"VerticalTubeZone radius={val.radius} enabled={((Behaviour)val).enabled}";
+				return $"VerticalTubeZone radius={tube.radius} enabled={tube.enabled}";
 			}
-			SphereZone val2 = (SphereZone)(object)((zone is SphereZone) ? zone : null);
-			if (val2 != null)
+			SphereZone sphere = zone as SphereZone;
+			if (sphere != null)
 			{
-				return $"SphereZone radius={val2.radius} inverted={val2.isInverted} enabled={((Behaviour)val2).enabled}";
+				return $"SphereZone radius={sphere.radius} inverted={sphere.isInverted} enabled={sphere.enabled}";
 			}
-			BoxZone val3 = (BoxZone)(object)((zone is BoxZone) ? zone : null);
-			if (val3 != null)
+			BoxZone box = zone as BoxZone;
+			if (box != null)
 			{
 				// Half extents come from lossy scale, assuming a unit box scaled by its transform.
-				return $"BoxZone halfExtents={((Component)val3).transform.lossyScale * 0.5f} inverted={val3.isInverted} enabled={((Behaviour)val3).enabled}";
+				return $"BoxZone halfExtents={box.transform.lossyScale * 0.5f} inverted={box.isInverted} enabled={box.enabled}";
 			}
-			return ((object)zone)?.GetType().FullName ?? "none";
+			return zone?.GetType().FullName ?? "none";
 		}
 
 		private static void AppendComponents(StringBuilder builder, GameObject root)
 		{
 			// Includes inactive children, since zones can sit on disabled objects.
-			Component[] componentsInChildren = root.GetComponentsInChildren<Component>(true);
-			foreach (Component val in componentsInChildren)
+			foreach (Component component in root.GetComponentsInChildren<Component>(true))
 			{
-				if (!(Object)val)
+				if (!component)
 				{
 					continue;
 				}
-				Type type = ((object)val).GetType();
-				builder.Append("  [" + GetPath(val.transform) + "] " + type.FullName);
-				Behaviour val2 = (Behaviour)(object)((val is Behaviour) ? val : null);
-				if (val2 != null)
+				Type type = component.GetType();
+				builder.Append("  [" + GetPath(component.transform) + "] " + type.FullName);
+				Behaviour behaviour = component as Behaviour;
+				if (behaviour != null)
 				{
-					builder.Append(val2.enabled ? "" : " (disabled)");
+					builder.Append(behaviour.enabled ? "" : " (disabled)");
 				}
 				builder.AppendLine();
 				// Engine components are listed by name only; their fields are skipped to keep the
@@ -147,16 +145,15 @@ namespace ReincarnationDisplay
 				{
 					continue;
 				}
-				FieldInfo[] fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				foreach (FieldInfo field in fields)
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
 					// Only fields Unity would serialize, public or marked SerializeField, and only
 					// simple values, so no nested objects are expanded.
-					bool flag = field.IsPublic || field.IsDefined(typeof(SerializeField), inherit: false);
+					bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), inherit: false);
 					Type fieldType = field.FieldType;
-					if (flag && (fieldType.IsPrimitive || fieldType.IsEnum || fieldType == typeof(string)))
+					if (serialized && (fieldType.IsPrimitive || fieldType.IsEnum || fieldType == typeof(string)))
 					{
-						builder.AppendLine($"      {field.Name}={field.GetValue(val)}");
+						builder.AppendLine($"      {field.Name}={field.GetValue(component)}");
 					}
 				}
 			}
@@ -168,12 +165,12 @@ namespace ReincarnationDisplay
 		/// </summary>
 		private static string GetPath(Transform transform)
 		{
-			string text = ((Object)transform).name;
-			for (Transform parent = transform.parent; (bool)(Object)parent; parent = parent.parent)
+			string path = transform.name;
+			for (Transform parent = transform.parent; parent; parent = parent.parent)
 			{
-				text = ((Object)parent).name + "/" + text;
+				path = parent.name + "/" + path;
 			}
-			return text;
+			return path;
 		}
 	}
 }
