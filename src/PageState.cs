@@ -1,6 +1,3 @@
-using RoR2;
-using UnityEngine;
-
 namespace ReincarnationDisplay
 {
     /// <summary>

@@ -245,16 +245,16 @@ namespace ReincarnationDisplay
         private static float DistanceToEdge(ZoneInfo zone, Vector3 viewer)
         {
             // Horizontal only; height is ignored for both shapes.
-            Vector2 o = new Vector2(viewer.x - zone.Center.x, viewer.z - zone.Center.z);
+            Vector2 offset = new Vector2(viewer.x - zone.Center.x, viewer.z - zone.Center.z);
             if (zone.Shape == ZoneShape.Box)
             {
                 // Horizontal distance from a point to an axis-aligned box; zero inside it.
-                var o2 = new Vector2(Mathf.Max(0f, Mathf.Abs(o.x) - zone.HalfExtents.x), Mathf.Max(0f, Mathf.Abs(o.y) - zone.HalfExtents.z));
-                return o2.magnitude;
+                var outside = new Vector2(Mathf.Max(0f, Mathf.Abs(offset.x) - zone.HalfExtents.x), Mathf.Max(0f, Mathf.Abs(offset.y) - zone.HalfExtents.z));
+                return outside.magnitude;
             }
             // A circle's edge distance is the centre distance minus the radius, zero inside; e.g.
             // 12 from the centre of a radius-5 zone gives 7.
-            return Mathf.Max(0f, o.magnitude - zone.Radius);
+            return Mathf.Max(0f, offset.magnitude - zone.Radius);
         }
 
         private static bool NeedsRebuild(Ring ring, ZoneInfo zone)
@@ -310,12 +310,11 @@ namespace ReincarnationDisplay
             float floorY;
             if (zone.Shape == ZoneShape.Sphere)
             {
-                float g;
-                floorY = TryGetGroundY(zone.Center, Mathf.Max(r, FloorSearchReach), out g) ? g : zone.Center.y;
-                // f is the centre's height above the floor; the cross-section radius is sqrt(r² −
-                // f²), e.g. r 10 with the centre 6 above ground gives 8.
-                float f = zone.Center.y - floorY;
-                r = Mathf.Sqrt(Mathf.Max(0f, r * r - f * f));
+                floorY = TryGetGroundY(zone.Center, Mathf.Max(r, FloorSearchReach), out var groundY) ? groundY : zone.Center.y;
+                // height is the centre's height above the floor; the cross-section radius is
+                // sqrt(r² − height²), e.g. r 10 with the centre 6 above ground gives 8.
+                float height = zone.Center.y - floorY;
+                r = Mathf.Sqrt(Mathf.Max(0f, r * r - height * height));
                 if (r < MinCrossSectionRadius)
                 {
                     return 0;
@@ -343,10 +342,9 @@ namespace ReincarnationDisplay
         private int SampleBox(ZoneInfo zone)
         {
             var ext = zone.HalfExtents;
-            float floorY;
             // Floor level under the box's centre, searched at least as far
             // down as its half-height.
-            floorY = TryGetGroundY(zone.Center, Mathf.Max(ext.y, FloorSearchReach), out var groundY) ? groundY : zone.Center.y;
+            float floorY = TryGetGroundY(zone.Center, Mathf.Max(ext.y, FloorSearchReach), out var groundY) ? groundY : zone.Center.y;
             var corners = new[]
             {
                 new Vector2(zone.Center.x - ext.x, zone.Center.z - ext.z),
